@@ -1,3 +1,5 @@
+using System.Configuration;
+
 namespace InterfaceWAdvanced
 {
     public static class Configuracion
@@ -6,13 +8,27 @@ namespace InterfaceWAdvanced
 
         public static string HostApi
         {
-            // The getter reassigns the field on every read, so any other value put in _host is
-            // overwritten.
+            // The getter reads the HostApi setting of the .config on every read.
             get
             {
-                _host = "https://api.vendor.example/";
+                _host = ConfigurationManager.AppSettings["HostApi"];
                 return _host;
             }
+        }
+
+        public static string HostAuth
+        {
+            get { return ConfigurationManager.AppSettings["HostAuth"]; }
+        }
+
+        public static string HostMongo
+        {
+            get { return ConfigurationManager.AppSettings["HostMongo"]; }
+        }
+
+        public static string HostS4
+        {
+            get { return ConfigurationManager.AppSettings["HostS4"]; }
         }
     }
 }

@@ -23,7 +23,7 @@ namespace InterfaceWAdvanced
             };
             var jsonRequest = JsonConvert.SerializeObject(body, Formatting.Indented);
 
-            String urlRecurso = "https://auth.example/Account/validlogin";
+            String urlRecurso = Configuracion.HostAuth + "Account/validlogin";
             var requestBodyData = jsonRequest; var requestContentType = "application/json"; var requestVerb = "POST";
             byte[] byteArray = Encoding.UTF8.GetBytes(requestBodyData);
             byte[] byteArrayResponse;
@@ -51,7 +51,7 @@ namespace InterfaceWAdvanced
                 };
                 var jsonRequest = JsonConvert.SerializeObject(body, Formatting.Indented);
 
-                String urlRecurso = "https://auth.example/Account/validlogin";
+                String urlRecurso = Configuracion.HostAuth + "Account/validlogin";
                 var requestBodyData = jsonRequest; var requestContentType = "application/json"; var requestVerb = "POST";
                 byte[] byteArray = Encoding.UTF8.GetBytes(requestBodyData);
                 byte[] byteArrayResponse;
@@ -73,7 +73,7 @@ namespace InterfaceWAdvanced
                 };
                 var jsonRequestLoginRefresh = JsonConvert.SerializeObject(paramsloginRefrest, Formatting.Indented);
 
-                String urlRecursoValidRefresh = "https://auth.example/Account/ValidRefreshToken";
+                String urlRecursoValidRefresh = Configuracion.HostAuth + "Account/ValidRefreshToken";
                 var requestBodyDataRefresh = jsonRequestLoginRefresh; var requestContentTypeRefresh = "application/json"; var requestVerbRefresh = "POST";
                 byte[] byteArrayRefresh = Encoding.UTF8.GetBytes(requestBodyDataRefresh);
                 byte[] byteArrayResponseRefresh;
@@ -120,7 +120,7 @@ namespace InterfaceWAdvanced
                 {
                     SettingServices setting = new SettingServices();
                     setting.AddUpdateAppSettings("usuarioadv", usuario);
-                    setting.AddUpdateAppSettings("claveadv", SecurityServices.Set(clave, "ENCRYPTION_KEY_PLACEHOLDER", 256));
+                    setting.AddUpdateAppSettings("claveadv", SecurityServices.Set(clave, "CLAVE_CIFRADO_PLACEHOLDER", 256));
                     log.Info($"Login Exitoso");
                 }
             }
@@ -147,7 +147,7 @@ namespace InterfaceWAdvanced
                 var jsonRequest = JsonConvert.SerializeObject(body, Formatting.Indented);
 
 
-                String urlRecurso = "https://api.example/mongo/api/Account/Login";
+                String urlRecurso = Configuracion.HostMongo + "api/Account/Login";
                 var requestBodyData = jsonRequest; var requestContentType = "application/json"; var requestVerb = "POST";
                 byte[] byteArray = Encoding.UTF8.GetBytes(requestBodyData);
                 byte[] byteArrayResponse;
@@ -169,7 +169,7 @@ namespace InterfaceWAdvanced
                 };
                 var jsonRequestLoginRefresh = JsonConvert.SerializeObject(paramsloginRefrest, Formatting.Indented);
 
-                String urlRecursoValidRefresh = "https://auth.example/Account/ValidRefreshToken";
+                String urlRecursoValidRefresh = Configuracion.HostAuth + "Account/ValidRefreshToken";
                 var requestBodyDataRefresh = jsonRequestLoginRefresh; var requestContentTypeRefresh = "application/json"; var requestVerbRefresh = "POST";
                 byte[] byteArrayRefresh = Encoding.UTF8.GetBytes(requestBodyDataRefresh);
                 byte[] byteArrayResponseRefresh;

@@ -1,5 +1,5 @@
 using System.IO;
-using InterfaceWAdvanced.Clases;
+using static InterfaceWAdvanced.Clases;
 
 namespace InterfaceWAdvanced
 {
@@ -152,8 +152,9 @@ namespace InterfaceWAdvanced
             try
             {
                 // A missing key gives "" rather than null, so callers can call Trim() and compare
-                // against string.Empty.
-                string result = ConfigurationManager.AppSettings[key] ?? "";
+                // against string.Empty. The .config is opened on each read, so a value saved in this
+                // run is seen here too (under Mono, RefreshSection doesn't reload AppSettings).
+                string result = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings[key]?.Value ?? "";
 
                 return result;
             }
@@ -208,7 +209,7 @@ namespace InterfaceWAdvanced
         {
             log4net.Config.XmlConfigurator.Configure();
             string url_cliwebS4 = string.Empty;
-            url_cliwebS4 = "https://app.example";
+            url_cliwebS4 = Configuracion.HostS4;
 
             log4net.LogManager.GetRepository(Assembly.GetEntryAssembly());
 
