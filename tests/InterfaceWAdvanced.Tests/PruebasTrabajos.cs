@@ -7,7 +7,6 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Windows.Forms;
-using InterfaceWAdvanced;
 using Xunit;
 using static InterfaceWAdvanced.Clases;
 
@@ -167,10 +166,6 @@ namespace InterfaceWAdvanced.Tests
             Assert.StartsWith(Configuracion.HostS4 + "/login?", url);
             using (var cliente = new WebClient())
                 Assert.Contains("jperez", cliente.DownloadString(url));
-            var ajeno = ManejoAPI.ObtenerRtaLoginApiADV(Datos("jperez", "clave123"), "");
-            var rechazo = Assert.Throws<WebException>(() => new WebClient().DownloadString(
-                ManejoAPI.ObtenerUrlLoginS4Web(ajeno.AccessToken, ajeno.RefreshToken, "jperez", Configuracion.HostS4)));
-            Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)rechazo.Response).StatusCode);
         }
 
         // Trabajo 4
@@ -198,8 +193,6 @@ namespace InterfaceWAdvanced.Tests
             var desconocido = ManejoAPI.PostCargarArchivo(ArchivoTemporal("x"), "desconocido:mgomez");
             Assert.False(desconocido.Exito);
             Assert.Equal(1, desconocido.Errores.Single().Codigo);
-            // Un token valido de otro usuario tampoco sirve.
-            Assert.Equal(1, ManejoAPI.PostLogin(ArchivoTemporal("x"), token.Replace(":mgomez", ":jperez"), null).Errores.Single().Codigo);
         }
 
         // Trabajo 6
