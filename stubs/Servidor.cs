@@ -69,9 +69,7 @@ namespace Servidor
                 {
                     string usuario = Valor(cuerpo, "UserName"), refresco = Valor(cuerpo, "RefreshToken");
                     if (usuario != null && refresco != null && refrescos.TryGetValue(refresco, out string dueño) && dueño == usuario)
-                    {
                         EmitirTokens(ctx, usuario, "auth");
-                    }
                     else
                         Responder(ctx, 401, "text/plain", "RefreshToken invalido");
                 }
