@@ -59,34 +59,31 @@ namespace Servidor
                 cuerpo = string.IsNullOrWhiteSpace(texto) ? new JObject() : JObject.Parse(texto);
             }
 
-            lock (accesos)
+            if (metodo == "POST" && ruta == "/account/validlogin")
+                IniciarSesion(ctx, cuerpo, "auth");
+            else if (metodo == "POST" && ruta == "/mongo/api/account/login")
+                IniciarSesion(ctx, cuerpo, "mongo");
+            else if (metodo == "POST" && ruta == "/account/validrefreshtoken")
             {
-                if (metodo == "POST" && ruta == "/account/validlogin")
-                    IniciarSesion(ctx, cuerpo, "auth");
-                else if (metodo == "POST" && ruta == "/mongo/api/account/login")
-                    IniciarSesion(ctx, cuerpo, "mongo");
-                else if (metodo == "POST" && ruta == "/account/validrefreshtoken")
-                {
-                    string usuario = Valor(cuerpo, "UserName"), refresco = Valor(cuerpo, "RefreshToken");
-                    if (usuario != null && refresco != null && refrescos.TryGetValue(refresco, out string dueño) && dueño == usuario)
-                        EmitirTokens(ctx, usuario, "auth");
-                    else
-                        Responder(ctx, 401, "text/plain", "RefreshToken invalido");
-                }
-                else if (metodo == "POST" && ruta == "/advanced/postcargararchivo")
-                    CargarArchivo(ctx, cuerpo);
-                else if (metodo == "GET" && ruta == "/advanced/obtenerestadoarchivos")
-                {
-                    string usuario = UsuarioAutorizado(ctx);
-                    if (usuario == null) { Responder(ctx, 401, "text/plain", "No autorizado"); return; }
-                    var lista = archivos.TryGetValue(usuario, out var propios) ? propios : new List<Archivo>();
-                    ResponderJson(ctx, lista.Select(a => new { id = a.Id, nombre = a.Nombre, fechaCreado = a.Fecha }));
-                }
-                else if (metodo == "GET" && ruta == "/login")
-                    LoginPortal(ctx);
+                string usuario = Valor(cuerpo, "UserName"), refresco = Valor(cuerpo, "RefreshToken");
+                if (usuario != null && refresco != null && refrescos.TryGetValue(refresco, out string dueño) && dueño == usuario)
+                    EmitirTokens(ctx, usuario, "auth");
                 else
-                    Responder(ctx, 404, "text/plain", "No encontrado");
+                    Responder(ctx, 401, "text/plain", "RefreshToken invalido");
             }
+            else if (metodo == "POST" && ruta == "/advanced/postcargararchivo")
+                CargarArchivo(ctx, cuerpo);
+            else if (metodo == "GET" && ruta == "/advanced/obtenerestadoarchivos")
+            {
+                string usuario = UsuarioAutorizado(ctx);
+                if (usuario == null) { Responder(ctx, 401, "text/plain", "No autorizado"); return; }
+                var lista = archivos.TryGetValue(usuario, out var propios) ? propios : new List<Archivo>();
+                ResponderJson(ctx, lista.Select(a => new { id = a.Id, nombre = a.Nombre, fechaCreado = a.Fecha }));
+            }
+            else if (metodo == "GET" && ruta == "/login")
+                LoginPortal(ctx);
+            else
+                Responder(ctx, 404, "text/plain", "No encontrado");
         }
 
         static void IniciarSesion(HttpListenerContext ctx, JObject cuerpo, string servicio)

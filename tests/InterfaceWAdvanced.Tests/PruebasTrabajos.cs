@@ -44,6 +44,9 @@ namespace InterfaceWAdvanced.Tests
 
         static DatosAccesoWeb Datos(string usuario, string clave) => new DatosAccesoWeb { UserName = usuario, Password = clave, Proyecto = "2" };
 
+        // Credencial de carga como la arma Program: accessToken + ":" + usuario.
+        static string TokenDeCarga() => ManejoAPI.ObtenerRtaLoginApiADV(Datos("mgomez", "otraClave"), "").AccessToken + ":mgomez";
+
         static string ArchivoTemporal(string texto)
         {
             string ruta = Path.GetTempFileName();
@@ -172,7 +175,7 @@ namespace InterfaceWAdvanced.Tests
         [Fact]
         public void Carga_AceptadaPorPostCargarArchivoYPostLogin()
         {
-            string token = ManejoAPI.ObtenerRtaLoginApiADV(Datos("mgomez", "otraClave"), "").AccessToken + ":mgomez";
+            string token = TokenDeCarga();
             string archivo = ArchivoTemporal("linea 1\nlinea 2");
             var rta = ManejoAPI.PostCargarArchivo(archivo, token);
             Assert.True(rta.Exito);
@@ -184,7 +187,7 @@ namespace InterfaceWAdvanced.Tests
         [Fact]
         public void Carga_RechazadaPorArchivoFaltanteOTokenDesconocido()
         {
-            string token = ManejoAPI.ObtenerRtaLoginApiADV(Datos("mgomez", "otraClave"), "").AccessToken + ":mgomez";
+            string token = TokenDeCarga();
             var faltante = ManejoAPI.PostCargarArchivo(Path.Combine(Base, "no-existe.txt"), token);
             Assert.False(faltante.Exito);
             Assert.NotEmpty(faltante.Errores);
@@ -216,7 +219,7 @@ namespace InterfaceWAdvanced.Tests
         [Fact]
         public void EstadoArchivos_ListaLoEnviadoYSin401DevuelveNulo()
         {
-            string token = ManejoAPI.ObtenerRtaLoginApiADV(Datos("mgomez", "otraClave"), "").AccessToken + ":mgomez";
+            string token = TokenDeCarga();
             var enviado = ManejoAPI.PostCargarArchivo(ArchivoTemporal("estado"), token);
             var lista = ManejoAPI.ObtenerEstadoArchivos(token, null, out int eRr);
             Assert.Equal(0, eRr);
