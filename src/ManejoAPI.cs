@@ -189,7 +189,7 @@ namespace InterfaceWAdvanced
                     {
                         log.Info("RefreshToken Invalido");
 
-                        respuesta = ObtenerRtaLoginApiADV(DatosAccesoWeb, "");
+                        respuesta = ObtenerRtaLoginApiMongo(DatosAccesoWeb, "");
                     }
                 }
 
@@ -850,8 +850,8 @@ namespace InterfaceWAdvanced
                  ? estado.Error.Substring(0, 50) +"..."
                  : estado.Error;
 
-                    html.AppendFormat("<p><b>Aduana:</b> {0} <a href='javascript:void(0)' onclick='mostrarErrorCompleto()'>Más información</a></p>", mostrarError);
-                    html.AppendFormat("<div id='errorCompleto' style='display:none;'><b>Error completo:</b> {0}</div>", estado.Error);
+                    html.AppendFormat("<p><b>Aduana:</b> {0} <a href='javascript:void(0)' onclick='mostrarErrorCompleto({1})'>Más información</a></p>", mostrarError, estado.ID);
+                    html.AppendFormat("<div id='errorCompleto{1}' style='display:none;'><b>Error completo:</b> {0}</div>", estado.Error, estado.ID);
 
                 }
                 html.AppendFormat("<p><b>Aduana:</b> {0}</p>", estado.Aduana ?? "N/A");
@@ -861,7 +861,7 @@ namespace InterfaceWAdvanced
                 html.Append("</p>");
             }
             html.Append("</div>");
-            html.Append("              \r\n            <script type='text/javascript'>\r\n                function mostrarErrorCompleto() {\r\n                var errorDiv = document.getElementById('errorCompleto');\r\n                if (errorDiv.style.display === 'none')\r\n                {\r\n                    errorDiv.style.display = 'block';\r\n                }\r\n                else\r\n                {\r\n                    errorDiv.style.display = 'none';\r\n                }\r\n                }\r\n            </script>");
+            html.Append("              \r\n            <script type='text/javascript'>\r\n                function mostrarErrorCompleto(id) {\r\n                var errorDiv = document.getElementById('errorCompleto' + id);\r\n                if (errorDiv.style.display === 'none')\r\n                {\r\n                    errorDiv.style.display = 'block';\r\n                }\r\n                else\r\n                {\r\n                    errorDiv.style.display = 'none';\r\n                }\r\n                }\r\n            </script>");
             html.Append("</body>");
             html.Append("</html>");
 

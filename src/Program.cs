@@ -27,7 +27,7 @@ namespace InterfaceWAdvanced
             // user keeps separate credentials.
             RegistryKey rk = Registry.CurrentUser.CreateSubKey(@"Software\Contoso Sistemas\" + appName + @"\" + section);
             if (rk != null)
-                rk.SetValue(key, setting);
+                using (rk) rk.SetValue(key, setting);
         }
 
         public static string GetSetting(string appName, string section, string key, string sDefault)
@@ -35,7 +35,7 @@ namespace InterfaceWAdvanced
             RegistryKey rk = Registry.CurrentUser.OpenSubKey(@"Software\Contoso Sistemas\" + appName + @"\" + section);
             string result = sDefault;
             if (rk != null)
-                result = (string)rk.GetValue(key);
+                using (rk) result = (string)rk.GetValue(key, sDefault);
             return result;
         }
     }
@@ -278,9 +278,9 @@ namespace InterfaceWAdvanced
                 #region CargarArchivo
                 if (_rtalogin != null)
                 {
-                    // When the form was shown with an empty usuario, _Usuario keeps the name
-                    // returned by the form.
-                    if (usuario != string.Empty) { _Usuario = usuario; }
+                    // When the form was shown, _Usuario keeps the name returned by the form, even
+                    // if another user was saved; with saved credentials it takes the saved usuario.
+                    if (string.IsNullOrEmpty(_Usuario)) { _Usuario = usuario; }
 
                     log.Info("Enviar Archivo : PostCargarArchivo-");
                     // The upload credential is the access token and the user name joined by ':',

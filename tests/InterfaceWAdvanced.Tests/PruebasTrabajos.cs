@@ -56,9 +56,9 @@ namespace InterfaceWAdvanced.Tests
 
         /// <summary>
         /// Copia el exe compilado a una carpeta nueva, con su .config apuntado al stand-in y sin
-        /// credenciales guardadas.
+        /// credenciales guardadas, o con las dadas.
         /// </summary>
-        static string NuevaCopia()
+        static string NuevaCopia(string usuarioGuardado = "", string claveGuardada = "")
         {
             string dir = Path.Combine(Path.GetTempPath(), "iwa-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
@@ -68,7 +68,8 @@ namespace InterfaceWAdvanced.Tests
             var cfg = ConfigurationManager.OpenExeConfiguration(exe);
             foreach (var clave in new[] { "HostAuth", "HostApi", "HostMongo", "HostS4" })
                 cfg.AppSettings.Settings[clave].Value = ConfigurationManager.AppSettings[clave];
-            cfg.AppSettings.Settings["usuarioadv"].Value = cfg.AppSettings.Settings["claveadv"].Value = "";
+            cfg.AppSettings.Settings["usuarioadv"].Value = usuarioGuardado;
+            cfg.AppSettings.Settings["claveadv"].Value = claveGuardada;
             cfg.Save();
             return exe;
         }
@@ -95,6 +96,18 @@ namespace InterfaceWAdvanced.Tests
             string salida = p.StandardOutput.ReadToEnd();
             p.WaitForExit();
             return salida;
+        }
+
+        // Espera el formulario de ingreso y lo completa, reemplazando el usuario que ya muestre.
+        static void IngresarEnFormulario(string usuario, string clave)
+        {
+            int antes = Xdotool("search --onlyvisible --name \"\"").Split('\n').Length;
+            for (int i = 0; i < 100 && Xdotool("search --onlyvisible --name \"\"").Split('\n').Length < antes + 4; i++) Thread.Sleep(300);
+            Xdotool("key ctrl+a");
+            Xdotool("type --delay 20 " + usuario);
+            Xdotool("key Tab");
+            Xdotool("type --delay 20 " + clave);
+            Xdotool("key Tab space");
         }
 
         // Trabajo 1
@@ -135,18 +148,19 @@ namespace InterfaceWAdvanced.Tests
             Assert.NotEqual("clave123", guardados["claveadv"].Value);
         }
 
+        [Fact]
+        public void Formulario_ConOtroUsuarioGuardadoSubeComoElUsuarioIngresado()
+        {
+            string log = Correr(NuevaCopia("mgomez", "no-descifrable"), ArchivoTemporal("despacho"), () => IngresarEnFormulario("jperez", "clave123"));
+            Assert.Contains("No fue posible recuperar la clave", log);
+            Assert.Contains("Resultado PostCargarArchivo.Exito : True", log);
+        }
+
         // Trabajos 3 y 5: una primera corrida inicia sesion en el formulario, una segunda usa lo guardado.
         static readonly Lazy<string[]> dosCorridas = new Lazy<string[]>(() =>
         {
             string exe = NuevaCopia();
-            string primera = Correr(exe, ArchivoTemporal("primer despacho"), () =>
-            {
-                for (int i = 0; i < 100 && Xdotool("search --onlyvisible --name \"\"").Split('\n').Length < 6; i++) Thread.Sleep(300);
-                Xdotool("type --delay 20 jperez");
-                Xdotool("key Tab");
-                Xdotool("type --delay 20 clave123");
-                Xdotool("key Tab space");
-            });
+            string primera = Correr(exe, ArchivoTemporal("primer despacho"), () => IngresarEnFormulario("jperez", "clave123"));
             return new[] { primera, Correr(exe, ArchivoTemporal("segundo despacho"), null) };
         });
 
