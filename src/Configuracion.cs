@@ -4,15 +4,12 @@ namespace InterfaceWAdvanced
 {
     public static class Configuracion
     {   
-        private static string _host;
-
         public static string HostApi
         {
             // The getter reads the HostApi setting of the .config on every read.
             get
             {
-                _host = ConfigurationManager.AppSettings["HostApi"];
-                return _host;
+                return ConfigurationManager.AppSettings["HostApi"];
             }
         }
 

@@ -24,8 +24,8 @@ namespace InterfaceWAdvanced
             var jsonRequest = JsonConvert.SerializeObject(body, Formatting.Indented);
 
             String urlRecurso = Configuracion.HostAuth + "Account/validlogin";
-            var requestBodyData = jsonRequest; var requestContentType = "application/json"; var requestVerb = "POST";
-            byte[] byteArray = Encoding.UTF8.GetBytes(requestBodyData);
+            var requestContentType = "application/json"; var requestVerb = "POST";
+            byte[] byteArray = Encoding.UTF8.GetBytes(jsonRequest);
             byte[] byteArrayResponse;
             using (var client = new WebClient())
             {
@@ -52,8 +52,8 @@ namespace InterfaceWAdvanced
                 var jsonRequest = JsonConvert.SerializeObject(body, Formatting.Indented);
 
                 String urlRecurso = Configuracion.HostAuth + "Account/validlogin";
-                var requestBodyData = jsonRequest; var requestContentType = "application/json"; var requestVerb = "POST";
-                byte[] byteArray = Encoding.UTF8.GetBytes(requestBodyData);
+                var requestContentType = "application/json"; var requestVerb = "POST";
+                byte[] byteArray = Encoding.UTF8.GetBytes(jsonRequest);
                 byte[] byteArrayResponse;
                 using (var client = new WebClient())
                 {
@@ -74,8 +74,8 @@ namespace InterfaceWAdvanced
                 var jsonRequestLoginRefresh = JsonConvert.SerializeObject(paramsloginRefrest, Formatting.Indented);
 
                 String urlRecursoValidRefresh = Configuracion.HostAuth + "Account/ValidRefreshToken";
-                var requestBodyDataRefresh = jsonRequestLoginRefresh; var requestContentTypeRefresh = "application/json"; var requestVerbRefresh = "POST";
-                byte[] byteArrayRefresh = Encoding.UTF8.GetBytes(requestBodyDataRefresh);
+                var requestContentTypeRefresh = "application/json"; var requestVerbRefresh = "POST";
+                byte[] byteArrayRefresh = Encoding.UTF8.GetBytes(jsonRequestLoginRefresh);
                 byte[] byteArrayResponseRefresh;
                 using (var client = new WebClient())
                 {
@@ -148,8 +148,8 @@ namespace InterfaceWAdvanced
 
 
                 String urlRecurso = Configuracion.HostMongo + "api/Account/Login";
-                var requestBodyData = jsonRequest; var requestContentType = "application/json"; var requestVerb = "POST";
-                byte[] byteArray = Encoding.UTF8.GetBytes(requestBodyData);
+                var requestContentType = "application/json"; var requestVerb = "POST";
+                byte[] byteArray = Encoding.UTF8.GetBytes(jsonRequest);
                 byte[] byteArrayResponse;
                 using (var client = new WebClient())
                 {
@@ -170,8 +170,8 @@ namespace InterfaceWAdvanced
                 var jsonRequestLoginRefresh = JsonConvert.SerializeObject(paramsloginRefrest, Formatting.Indented);
 
                 String urlRecursoValidRefresh = Configuracion.HostAuth + "Account/ValidRefreshToken";
-                var requestBodyDataRefresh = jsonRequestLoginRefresh; var requestContentTypeRefresh = "application/json"; var requestVerbRefresh = "POST";
-                byte[] byteArrayRefresh = Encoding.UTF8.GetBytes(requestBodyDataRefresh);
+                var requestContentTypeRefresh = "application/json"; var requestVerbRefresh = "POST";
+                byte[] byteArrayRefresh = Encoding.UTF8.GetBytes(jsonRequestLoginRefresh);
                 byte[] byteArrayResponseRefresh;
                 using (var client = new WebClient())
                 {
@@ -260,11 +260,9 @@ namespace InterfaceWAdvanced
             string path = "/Advanced/PostCargarArchivo";
             String urlRecurso = $"{host}{path}";
 
-            var requestBodyData = jsonRequestPostCargaArchivo;
-            
             var requestContentType = "application/json";
             var requestVerb = "POST";
-            byte[] byteArray = Encoding.UTF8.GetBytes(requestBodyData);
+            byte[] byteArray = Encoding.UTF8.GetBytes(jsonRequestPostCargaArchivo);
             byte[] byteArrayResponse = null;
 
             using (var client = new WebClient())
@@ -367,11 +365,9 @@ namespace InterfaceWAdvanced
             string path = "/Advanced/PostCargarArchivo";
             String urlRecurso = $"{host}{path}";
 
-            var requestBodyData = jsonRequestPostCargaArchivo;
-            
             var requestContentType = "application/json";
             var requestVerb = "POST";
-            byte[] byteArray = Encoding.UTF8.GetBytes(requestBodyData);
+            byte[] byteArray = Encoding.UTF8.GetBytes(jsonRequestPostCargaArchivo);
             byte[] byteArrayResponse = null;
 
             using (var client = new WebClient())

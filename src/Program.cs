@@ -154,9 +154,7 @@ namespace InterfaceWAdvanced
                 // A missing key gives "" rather than null, so callers can call Trim() and compare
                 // against string.Empty. The .config is opened on each read, so a value saved in this
                 // run is seen here too (under Mono, RefreshSection doesn't reload AppSettings).
-                string result = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings[key]?.Value ?? "";
-
-                return result;
+                return ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings[key]?.Value ?? "";
             }
             catch (ConfigurationErrorsException ex)
             {
@@ -208,8 +206,7 @@ namespace InterfaceWAdvanced
         public static void Main(string[] args)
         {
             log4net.Config.XmlConfigurator.Configure();
-            string url_cliwebS4 = string.Empty;
-            url_cliwebS4 = Configuracion.HostS4;
+            string url_cliwebS4 = Configuracion.HostS4;
 
             log4net.LogManager.GetRepository(Assembly.GetEntryAssembly());
 
