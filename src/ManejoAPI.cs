@@ -2,9 +2,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Net;
-using System.Runtime.Remoting.Messaging;
 using System.Text;
-using System.Windows.Forms;
 using static InterfaceWAdvanced.Clases;
 
 namespace InterfaceWAdvanced
