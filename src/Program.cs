@@ -217,9 +217,9 @@ namespace InterfaceWAdvanced
             // count only shows the usage message.
             if (args.Length == 1)
             {
-                string atributo = args[0];
+                string rutaArchivo = args[0];
 
-                log.Info("filename:" + atributo);
+                log.Info("filename:" + rutaArchivo);
                 SettingServices ss = new SettingServices();
 
                 string usuario = ss.readSetting("usuarioadv").Trim();
@@ -285,7 +285,7 @@ namespace InterfaceWAdvanced
                     string tokenesAConcatenar = _rtalogin.AccessToken + ":" + _Usuario;
                     ResultadoProcesamientoArchivoDespacho rtaPostArchivo
                         = ManejoAPI.PostCargarArchivo(
-                            atributo, tokenesAConcatenar);
+                            rutaArchivo, tokenesAConcatenar);
                     log.Info(string.Format("Resultado PostCargarArchivo.Exito : {0}", rtaPostArchivo.Exito));
 
                     if (rtaPostArchivo.Exito)
